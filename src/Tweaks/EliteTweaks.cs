@@ -5,13 +5,9 @@ using UnityEngine;
 using RoR2;
 using HG;
 using MonoMod.Cil;
-using RoR2.Networking;
 using Mono.Cecil.Cil;
 using R2API;
-using RoR2.Audio;
 using RoR2.Projectile;
-using EntityStates.Barrel;
-using EntityStates.Bandit2.Weapon;
 
 namespace ZenveVel.Tweaks {
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using On;
 using UnityEngine;
 using RoR2;
-using RoR2.Artifacts;
 using EntityStates;
 using MonoMod.Cil;
 using MonoMod.RuntimeDetour.HookGen;
@@ -66,12 +65,6 @@ namespace ZenveVel.Tweaks
             // IL hook for making Malachite urchins elite
             IL.RoR2.GlobalEventManager.OnCharacterDeath += UrchinsSpawnElite;
 
-            // IL hook for doubling Glacial elite Chilled duration
-            IL.RoR2.GlobalEventManager.ProcessHitEnemy += AdjustGlacialSlow;
-
-            // IL hook for preventing Glacial elite minions from freezing
-            IL.RoR2.GlobalEventManager.OnCharacterDeath += SkipGlacialExplosion;
-
             // Hook for when a run starts to give all players an elite type equipment (for the artifact)
             Run.onRunStartGlobal += PlayersSpawnElite;
 
@@ -91,51 +84,6 @@ namespace ZenveVel.Tweaks
                 items[pair.Key] = pair.Value;
             }
             return items;
-        }
-
-        private static void AdjustGlacialSlow(ILContext il)
-        {
-            Func<int, int> adjustChillDuration = (hasBuff) =>
-            {
-                if (hasBuff > 0)
-                {
-                    // The float multiplier is cast to int before multiplying. With a value of 2
-                    // and hasBuff 1 the result is 2, while 1.5 becomes 1.
-                    return (int)Options.glacialSlowDurationMult.Value * hasBuff;
-                }
-
-                return 0;
-            };
-            ILCursor c = new ILCursor(il);
-            // The return value replaces the constant 1 loaded after the AffixWhite lookup, so it
-            // has to leave one int on the stack.
-            if (c.TryGotoNext(x => x.MatchLdsfld(typeof(RoR2.RoR2Content.Buffs), nameof(RoR2.RoR2Content.Buffs.AffixWhite))) &&
-                c.TryGotoNext(MoveType.After, x => x.MatchLdcI4(1)))
-            {
-                c.EmitDelegate(adjustChillDuration);
-            } else
-            {
-                Log.Error("DoubleGlacialSlow IL hook failed! Glacial elite slow duration is unchanged.");
-            }
-        }
-
-        private static void SkipGlacialExplosion(ILContext il)
-        {
-            Func<bool, bool> preventChill = (hasGlacial) =>
-            {
-                // Replaces the HasBuff result. The glacial branch only runs when the body has the
-                // buff and the option is on, and turning the option off skips it for everyone.
-                return hasGlacial && Options.glacialExplosion.Value;
-            };
-            ILCursor c = new ILCursor(il);
-            if (c.TryGotoNext(x => x.MatchLdsfld(typeof(RoR2.RoR2Content.Buffs), nameof(RoR2.RoR2Content.Buffs.AffixWhite))) &&
-                c.TryGotoNext(MoveType.After, x => x.MatchCallOrCallvirt<CharacterBody>(nameof(CharacterBody.HasBuff))))
-            {
-                c.EmitDelegate(preventChill);
-            } else
-            {
-                Log.Error("SkipGlacialExplosion IL hook failed! Glacial elite explosion behaviour will always occur.");
-            }
         }
 
         private static void ArtifactReliquarySpawnsGilded(On.EntityStates.ArtifactShell.WaitForKey.orig_OnEnter orig, EntityStates.ArtifactShell.WaitForKey self)
