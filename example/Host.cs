@@ -29,7 +29,10 @@ public static class Host {
 		string[,] items = {
 			{ "BoostHp", "" }, { "BoostDamage", "" }, { "GoldOnHurt", "Roll of Pennies" }, { "BonusGoldPackOnKill", "Ghor's Tome" },
 			{ "Knurl", "Titanic Knurl" }, { "BeetleGland", "Queen's Gland" }, { "Syringe", "Soldier's Syringe" },
-			{ "FlatHealth", "Bison Steak" }, { "Hoof", "Paul's Goat Hoof" }, { "WardOnLevel", "Warbanner" }
+			{ "FlatHealth", "Bison Steak" }, { "Hoof", "Paul's Goat Hoof" }, { "WardOnLevel", "Warbanner" },
+			{ "MinorConstructOnKill", "Defense Nucleus" }, { "DroneWeapons", "Spare Drone Parts" }, { "RoboBallBuddy", "Empathy Cores" },
+			{ "FocusConvergence", "Focused Convergence" }, { "TitanGoldDuringTP", "Halcyon Seed" }, { "TPHealingNova", "Lepton Daisy" },
+			{ "VoidMegaCrabItem", "Newly Hatched Zoea" }, { "PhysicsProjectile", "Chronic Expansion" }, { "DronesDropDynamite", "Box of Dynamite" }
 		};
 		List<ItemDef> itemDefs = new List<ItemDef>();
 		for (int i = 0; i < items.GetLength(0); i++) {
@@ -89,6 +92,14 @@ public static class Host {
 		if (elite) master.inventory.SetEquipmentIndex(elite.eliteEquipmentDef.equipmentIndex, false);
 		master.SpawnBody(bodyName);
 		return master;
+	}
+
+	public static CharacterMaster SpawnPlayer() {
+		CharacterMaster player = Spawn("CommandoBody", TeamIndex.Player);
+		PlayerCharacterMasterController controller = player.gameObject.AddComponent<PlayerCharacterMasterController>();
+		controller.master = player;
+		PlayerCharacterMasterController.instances.Add(controller);
+		return player;
 	}
 
 	public static DamageInfo Hit(CharacterBody attacker, CharacterBody victim, float damage) {
