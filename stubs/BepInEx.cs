@@ -134,8 +134,11 @@ namespace BepInEx.Configuration {
 
 		public ConfigFile(string configPath, bool saveOnInit) {
 			ConfigFilePath = Path.GetFullPath(configPath);
-			if (File.Exists(ConfigFilePath)) Read();
-			if (saveOnInit) Save();
+			if (File.Exists(ConfigFilePath)) {
+				Read();
+			} else if (saveOnInit) {
+				Save();
+			}
 		}
 
 		private void Read() {
