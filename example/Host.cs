@@ -102,10 +102,9 @@ public static class Host {
 		return player;
 	}
 
-	public static DamageInfo Hit(CharacterBody attacker, CharacterBody victim, float damage) {
+	public static void Hit(CharacterBody attacker, CharacterBody victim, float damage) {
 		DamageInfo damageInfo = new DamageInfo { attacker = attacker.gameObject, damage = damage };
 		victim.healthComponent.TakeDamageProcess(damageInfo);
 		GlobalEventManager.instance.ProcessHitEnemy(damageInfo, victim.gameObject);
-		return damageInfo;
 	}
 }
