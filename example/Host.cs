@@ -94,6 +94,8 @@ public static class Host {
 		return master;
 	}
 
+	public static CharacterMaster SpawnElite(string elite, TeamIndex team = TeamIndex.Monster) => Spawn("LemurianBody", team, elite: elites[elite]);
+
 	public static CharacterMaster SpawnPlayer() {
 		CharacterMaster player = Spawn("CommandoBody", TeamIndex.Player);
 		PlayerCharacterMasterController controller = player.gameObject.AddComponent<PlayerCharacterMasterController>();

@@ -11,8 +11,6 @@ public static class Program {
 
 	private static string Equipment(CharacterMaster master) => EquipmentCatalog.GetEquipmentDef(master.inventory.currentEquipmentIndex)?.name ?? "none";
 
-	private static CharacterMaster Elite(string elite, TeamIndex team = TeamIndex.Monster) => Host.Spawn("LemurianBody", team, elite: Host.elites[elite]);
-
 	public static void Main() {
 		Host.LoadPlugin();
 		Console.WriteLine($"Config file: {ZenveVel.ZenveVel.config.ConfigFilePath}");
@@ -31,39 +29,39 @@ public static class Program {
 
 		foreach ((string kind, string elite, BuffDef buff) in new[] { ("Glacial", "Ice", RoR2Content.Buffs.Slow80), ("Malachite", "Poison", RoR2Content.Buffs.HealingDisabled), ("Stygian", "Death", RoR2Content.Buffs.HealingDisabled), ("Perfected", "Lunar", RoR2Content.Buffs.Cripple), ("Twisted", "Bead", RoR2Content.Buffs.Cripple) }) {
 			CharacterMaster victim = Host.Spawn("CommandoBody", TeamIndex.Player);
-			Host.Hit(Elite(elite).body, victim.body, 10f);
+			Host.Hit(Host.SpawnElite(elite).body, victim.body, 10f);
 			Console.WriteLine($"A {kind} elite hits: {buff.name} {(victim.body.timedBuffs.TryGetValue(buff, out float time) ? $"for {time} s" : "not inflicted")}");
 		}
-		CharacterMaster mending = Elite("Earth");
+		CharacterMaster mending = Host.SpawnElite("Earth");
 		mending.body.healthComponent.health = 50f;
 		Host.Hit(mending.body, player.body, 50f);
 		Console.WriteLine($"A Mending elite at 50 health hits for 50: it has {mending.body.healthComponent.health} health");
-		CharacterMaster mendingAlly = Elite("Earth");
+		CharacterMaster mendingAlly = Host.SpawnElite("Earth");
 		mendingAlly.body.healthComponent.health = 50f;
 		HealNearbyController healer = mending.body.gameObject.AddComponent<HealNearbyController>();
 		healer.nearbyHurtBoxes = new[] { mendingAlly.body.mainHurtBox };
 		healer.Tick();
 		Console.WriteLine($"A Mending tick heals a Mending ally at 50 health: it has {mendingAlly.body.healthComponent.health} health");
-		CharacterMaster celestine = Elite("Haunted");
+		CharacterMaster celestine = Host.SpawnElite("Haunted");
 		celestine.body.RecalculateStats();
 		Console.WriteLine($"A Celestine elite: attack speed {celestine.body.attackSpeed:0.##}, move speed {celestine.body.moveSpeed:0.##}");
 
 		int projectiles = ProjectileManager.instance.firedProjectiles.Count;
-		Host.Hit(player.body, Elite("Ice").body, 1000f);
+		Host.Hit(player.body, Host.SpawnElite("Ice").body, 1000f);
 		Console.WriteLine($"A Glacial elite dies: {ProjectileManager.instance.firedProjectiles.Count - projectiles} ice explosion");
-		CharacterMaster malachite = Elite("Poison");
+		CharacterMaster malachite = Host.SpawnElite("Poison");
 		int masters = CharacterMaster.instancesList.Count;
 		Host.Hit(player.body, malachite.body, 1000f);
 		CharacterMaster urchin = CharacterMaster.instancesList[masters];
 		Console.WriteLine($"A Malachite elite dies: {urchin.name} with equipment {Equipment(urchin)}, items {Items(urchin)}");
-		AffixCollectiveAttachmentBehaviour collective = Elite("Fire").body.gameObject.AddComponent<AffixCollectiveAttachmentBehaviour>();
+		AffixCollectiveAttachmentBehaviour collective = Host.SpawnElite("Fire").body.gameObject.AddComponent<AffixCollectiveAttachmentBehaviour>();
 		projectiles = ProjectileManager.instance.firedProjectiles.Count;
 		collective.DeathChainUpdate();
 		collective.HandleDeath();
 		Console.WriteLine($"A Collective elite's death chain and death: {ProjectileManager.instance.firedProjectiles.Count - projectiles} explosions");
 
 		foreach (TeamIndex team in new[] { TeamIndex.Player, TeamIndex.Monster }) {
-			CharacterMaster stygian = Elite("Death", team);
+			CharacterMaster stygian = Host.SpawnElite("Death", team);
 			CharacterMaster ghost = Host.Spawn("LemurianBody", team, stygian);
 			NetworkedAffixDeathBehaviour affix = stygian.body.gameObject.AddComponent<NetworkedAffixDeathBehaviour>();
 			affix.attachedBody = stygian.body;

@@ -8,7 +8,7 @@ using ZenveVel.Tweaks;
 public class EliteTests {
 	public EliteTests() => Game.Load();
 
-	private static CharacterBody Elite(string elite, TeamIndex team = TeamIndex.Monster) => Host.Spawn("LemurianBody", team, elite: Host.elites[elite]).body;
+	private static CharacterBody Elite(string elite, TeamIndex team = TeamIndex.Monster) => Host.SpawnElite(elite, team).body;
 
 	private static CharacterBody Body() => Host.Spawn("CommandoBody", TeamIndex.Player).body;
 

@@ -32,7 +32,7 @@ public class HonorTests {
 	[Fact]
 	public void MalachiteUrchinSpawnsAsAnEliteWithStatItems() {
 		CharacterMaster Urchin() {
-			CharacterMaster malachite = Host.Spawn("LemurianBody", TeamIndex.Monster, elite: Host.elites["Poison"]);
+			CharacterMaster malachite = Host.SpawnElite("Poison");
 			Host.Hit(Host.Spawn("CommandoBody", TeamIndex.Player).body, malachite.body, 1000f);
 			return CharacterMaster.instancesList.Last(m => m.name == "UrchinTurretMaster(Clone)");
 		}
