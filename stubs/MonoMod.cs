@@ -131,6 +131,8 @@ namespace MonoMod.Cil {
 
 		public static bool MatchLdcI4(this CodeInstruction instr, int value) => instr.LoadsConstant(value);
 
+		public static bool MatchConvR4(this CodeInstruction instr) => Is(instr, OpCodes.Conv_R4);
+
 		public static bool MatchLdstr(this CodeInstruction instr, string value) => Is(instr, OpCodes.Ldstr) && (string)instr.operand == value;
 
 		public static bool MatchInitobj<T>(this CodeInstruction instr) => Is(instr, OpCodes.Initobj) && (Type)instr.operand == typeof(T);

@@ -25,12 +25,12 @@ public class EliteTests {
 	}
 
 	[Fact]
-	public void GlacialSlowIsMultipliedOnceByTheWholeMultiplier() {
-		Game.With(Options.glacialSlowDurationMult, 2.9f, () => {
+	public void GlacialSlowIsMultipliedOnceByTheMultiplierWithItsFraction() {
+		Game.With(Options.glacialSlowDurationMult, 1.5f, () => {
 			CharacterBody victim = Body();
 			DamageInfo damageInfo = new DamageInfo { attacker = Elite("Ice").gameObject, damage = 1f, procCoefficient = 0.5f };
 			GlobalEventManager.instance.ProcessHitEnemy(damageInfo, victim.gameObject);
-			Assert.Equal(1.5f, victim.timedBuffs[RoR2Content.Buffs.Slow80]);
+			Assert.Equal(1.125f, victim.timedBuffs[RoR2Content.Buffs.Slow80]);
 		});
 	}
 

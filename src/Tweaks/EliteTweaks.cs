@@ -210,11 +210,11 @@ namespace ZenveVel.Tweaks {
 		}
 
 		private static void GlacialAdjustSlow(ILContext il) {
-			Func<int, int> ModSlow = (hasBuff) => {
+			Func<float, float> ModSlow = (hasBuff) => {
 				if(hasBuff > 0) {
-					// The multiplier is cast to int before multiplying, so with the original 1, a
-					// value of 2.7 yields 2. An input of 0 stays 0.
-					return (int)(Options.glacialSlowDurationMult.Value) * hasBuff;
+					// Applied after the original 1 is converted to float, so a fractional
+					// multiplier such as 1.5 is kept. An input of 0 stays 0.
+					return Options.glacialSlowDurationMult.Value * hasBuff;
 				}
 				return 0;
 			};
@@ -222,7 +222,9 @@ namespace ZenveVel.Tweaks {
 			if(c.TryGotoNext(
 				x => x.MatchLdsfld(typeof(RoR2Content.Buffs), nameof(RoR2Content.Buffs.AffixWhite))) &&
 			   c.TryGotoNext(MoveType.After,
-				x => x.MatchLdcI4(1))) {
+				x => x.MatchLdcI4(1)) &&
+			   c.TryGotoNext(MoveType.After,
+				x => x.MatchConvR4())) {
 				c.EmitDelegate(ModSlow);
 			} else {
 				Log.Error("DoubleGlacialSlow IL hook failed! Glacial elite slow duration is unchanged.");
