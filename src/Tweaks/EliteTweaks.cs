@@ -171,7 +171,7 @@ namespace ZenveVel.Tweaks {
 		}
 
 		private static void StygianDisablesHealing(ILContext il) {
-			Func<CharacterBody, bool> GetHentai = (body) => {
+			Func<CharacterBody, bool> HasStygian = (body) => {
 				return Options.stygiansDisableHealing.Value && body.HasBuff(DLC4Content.Buffs.EliteDeath);
 			};
 			ILCursor c = new ILCursor(il);
@@ -183,7 +183,7 @@ namespace ZenveVel.Tweaks {
 				x => x.MatchCallOrCallvirt<CharacterBody>(nameof(CharacterBody.HasBuff)),
 				x => x.MatchBrtrue(out afterAffixAddress))) {
 				c.Emit(OpCodes.Ldloc, bodyLoc);
-				c.EmitDelegate(GetHentai);
+				c.EmitDelegate(HasStygian);
 				// A true result jumps to the same target as the AffixPoison check, so EliteDeath
 				// attackers take that poison path.
 				c.Emit(OpCodes.Brtrue, afterAffixAddress);
@@ -210,11 +210,11 @@ namespace ZenveVel.Tweaks {
 		}
 
 		private static void GlacialAdjustSlow(ILContext il) {
-			Func<float, float> ModSlow = (hasBuff) => {
-				if(hasBuff > 0) {
+			Func<float, float> ModSlow = (slowMult) => {
+				if(slowMult > 0) {
 					// Applied after the original 1 is converted to float, so a fractional
 					// multiplier such as 1.5 is kept. An input of 0 stays 0.
-					return Options.glacialSlowDurationMult.Value * hasBuff;
+					return Options.glacialSlowDurationMult.Value * slowMult;
 				}
 				return 0;
 			};
