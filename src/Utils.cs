@@ -37,14 +37,14 @@ namespace ZenveVel {
 
 		private struct MatchSimilarity {
 			public int similarity;
-			public object item;
+			public ItemIndex item;
 		}
 
 		private static IEnumerable<ItemIndex> GetItemsFromPartial(string name) {
 			// A numeric input is only tried as an item index. An invalid number yields nothing and
 			// never falls back to a name search.
-			if (TextSerialization.TryParseInvariant(name, out int uintValue)) {
-				var itemIndex = (ItemIndex)uintValue;
+			if (TextSerialization.TryParseInvariant(name, out int indexValue)) {
+				var itemIndex = (ItemIndex)indexValue;
 				if (ItemCatalog.IsIndexValid(ref itemIndex)) {
 					yield return itemIndex;
 				}
@@ -69,8 +69,7 @@ namespace ZenveVel {
 			// item equally and returns the first catalog item.
 			var matchesOrdered = matches.OrderByDescending(m => m.similarity).GetEnumerator();
 			while (matchesOrdered.MoveNext()) {
-				var m = matchesOrdered.Current;
-				yield return (ItemIndex)m.item;
+				yield return matchesOrdered.Current.item;
 			}
 		}
 	}
