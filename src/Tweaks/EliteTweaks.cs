@@ -110,7 +110,7 @@ namespace ZenveVel.Tweaks {
 			int displayClassLoc = 0;
 			// attackerBody lives on a nested type of HealthComponent that cannot be named
 			// directly, so it is found by reflection. If it is not found, the hook is skipped.
-			FieldInfo attackerField = typeof(HealthComponent).GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly)?.FirstOrDefault(x => x.GetField("attackerBody") != null)?.GetField("attackerBody");
+			FieldInfo attackerField = typeof(HealthComponent).GetNestedTypes(ZenveVel.allFlags)?.FirstOrDefault(x => x.GetField("attackerBody") != null)?.GetField("attackerBody");
 			if(attackerField != null && c.TryGotoNext(MoveType.Before,
 				x => x.MatchLdloc(out displayClassLoc),
 				x => x.MatchLdfld(attackerField),

@@ -26,9 +26,8 @@ namespace ZenveVel.Tweaks
         public static void Init()
         {
             // IL hook for making Artifact of Honor minions gilded
-            BindingFlags any = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
             // Robot and Chef minions are DoppelgangerInvasionManager.<>c.<CreateDoppelganger>bXXX
-            MethodInfo createDoppelgangerMethod = typeof(DoppelgangerInvasionManager).GetNestedTypes(any)?[0]?.GetMethods(any)?.FirstOrDefault(x => x.Name.Contains(@"<CreateDoppelganger>b__"));
+            MethodInfo createDoppelgangerMethod = typeof(DoppelgangerInvasionManager).GetNestedTypes(ZenveVel.allFlags)?[0]?.GetMethods(ZenveVel.allFlags)?.FirstOrDefault(x => x.Name.Contains(@"<CreateDoppelganger>b__"));
             if (createDoppelgangerMethod != null)
             {
                 HookEndpointManager.Modify(createDoppelgangerMethod, (Action<ILContext>)DoppelgangersSpawnElite);
@@ -40,14 +39,14 @@ namespace ZenveVel.Tweaks
             // Hook for making Aurelionite minions gilded and give them items
             // Aurelionite minions are GoldTitanManager.<>c__DisplayClass16_0.<TryStartChannelingTitansServer>b__xxx
             MethodInfo titansServerMethod = null;
-            Type[] goldTitanManagerNestedTypes = typeof(GoldTitanManager).GetNestedTypes(any);
+            Type[] goldTitanManagerNestedTypes = typeof(GoldTitanManager).GetNestedTypes(ZenveVel.allFlags);
             foreach(Type type in goldTitanManagerNestedTypes)
             {
                 // This is assigned on every pass, so after the break it holds the type that owns
                 // the hooked method. AllyAurelioniteTweaks matches fields on this type. If no
                 // method is found, it holds the last nested type.
                 aurelioniteDisplayClass = type;
-                titansServerMethod = type.GetMethods(any)?.FirstOrDefault(x => x.Name.Contains(@"<TryStartChannelingTitansServer>g__OnSpawnedServer"));
+                titansServerMethod = type.GetMethods(ZenveVel.allFlags)?.FirstOrDefault(x => x.Name.Contains(@"<TryStartChannelingTitansServer>g__OnSpawnedServer"));
                 if(titansServerMethod != null)
                 {
                     HookEndpointManager.Modify(titansServerMethod, (Action<ILContext>)AllyAurelioniteTweaks);
@@ -305,6 +304,6 @@ namespace ZenveVel.Tweaks
         /// </summary>
         private static Xoroshiro128Plus rng;
 
-        private static Type? aurelioniteDisplayClass;
+        private static Type aurelioniteDisplayClass;
     }
 }
